@@ -57,7 +57,7 @@ public class BlitzBarPlayerLayout : MonoBehaviour
                 RectTransform rt = icon.GetComponent<RectTransform>();
                 if ((target - rt.anchoredPosition).magnitude > 2f)
                 {
-                    rt.anchoredPosition += (target - rt.anchoredPosition).normalized * moveSpeed * Time.deltaTime;
+                    rt.anchoredPosition = Vector2.MoveTowards(rt.anchoredPosition, target, moveSpeed * Time.deltaTime);
                 }
                 else
                 {

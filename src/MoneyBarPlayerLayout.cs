@@ -44,13 +44,12 @@ public class MoneyBarPlayerLayout : MonoBehaviour
             if (targetPositions.TryGetValue(playerId, out var targetPos))
             {
                 RectTransform rt = playerObj.GetComponent<RectTransform>();
-                // Within 2 units the icon snaps to its target; without this tolerance a fixed step
-                // could overshoot and jitter forever.
+                // Within 2 units the icon snaps to its target; MoveTowards never steps past it.
                 if ((targetPos - rt.anchoredPosition).magnitude > 2)
                 {
                     // Moves moveSpeed units per second toward the target, so travel time grows
                     // with distance.
-                    rt.anchoredPosition += (targetPos - rt.anchoredPosition).normalized * moveSpeed * Time.deltaTime;
+                    rt.anchoredPosition = Vector2.MoveTowards(rt.anchoredPosition, targetPos, moveSpeed * Time.deltaTime);
                 }
                 else
                 {
