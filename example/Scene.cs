@@ -52,7 +52,7 @@ public class Scene
         auth.continueButton = Add<Button>("continue", authPage);
         auth.continueButton.gameObject.AddComponent<Image>().sprite = Blank("continue");
         auth.continueButton.gameObject.AddComponent<EnterAuthButton>().pressedSprite = Blank("pressed");
-        Add<Button>("register", authPage);
+        auth.registerButton = Add<Button>("register", authPage);
 
         var menu = pageManager.pages[1].AddComponent<MenuPage>();
         menu.pageManager = pageManager;

@@ -12,6 +12,7 @@ public class AuthPage : MonoBehaviour
     public TMP_InputField nameInputField;
     public TMP_InputField passwordInputField;
     public Button continueButton;
+    public Button registerButton;
     public TMP_Text errorLabel;
 
     public PageManager pageManager;
@@ -22,10 +23,11 @@ public class AuthPage : MonoBehaviour
     void Start()
     {
         errorLabel.text = "";
-        continueButton.onClick.AddListener(OnContinueClicked);
+        continueButton.onClick.AddListener(() => OnContinueClicked(false));
+        registerButton.onClick.AddListener(() => OnContinueClicked(true));
     }
 
-    void OnContinueClicked()
+    void OnContinueClicked(bool register)
     {
         string username = nameInputField.text.Trim();
         string password = passwordInputField.text.Trim();
@@ -44,7 +46,7 @@ public class AuthPage : MonoBehaviour
 
         errorLabel.text = "";
 
-        StartCoroutine(Login(username, password));
+        StartCoroutine(register ? Register(username, password) : Login(username, password));
     }
 
     IEnumerator Login(string username, string password)

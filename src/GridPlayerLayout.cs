@@ -30,8 +30,7 @@ public class GridPlayerLayout : MonoBehaviour
 
         // 2. Создаём активные ячейки для уже добавленных игроков
         var playersList = new List<string>(GameEngine.Instance.Players.Keys);
-        // Shows at most one row of players (columns); later joiners get no cell.
-        int playerCount = Mathf.Min(playersList.Count, columns);
+        int playerCount = Mathf.Min(playersList.Count, columns * rows);
         Debug.Log(playerCount);
 
         for (int i = 0; i < playerCount; i++)

@@ -38,7 +38,7 @@ public class GridTicketLayout : MonoBehaviour
             Debug.Log(pdata.Money);
             GameObject card = Instantiate(playerCardPrefab, cardContainer);
             var ticket = card.GetComponent<TicketView>();
-            ticket.Setup(pdata.Name, pdata.Money, "32.13.9999", pdata.SpriteIndex, j);
+            ticket.Setup(pdata.Name, pdata.Money, System.DateTime.Now.ToString("dd.MM.yyyy"), pdata.SpriteIndex, j);
         }
     }
 

@@ -105,11 +105,11 @@ public class MoneyBarPlayerLayout : MonoBehaviour
             }
             var money = GameEngine.Instance.Players[playerId].Money;
 
-            // Linear map of money onto the bar, e.g. 2750 of 5500 gives 1700 + minX. moneyMin is
-            // not subtracted from money, and money above moneyMax lands past maxX.
-            float x = ((float)(maxX - minX) * money / (moneyMax- moneyMin)) + minX;
+            // Linear map of money from moneyMin to moneyMax onto the bar, e.g. 2750 of 0..5500 gives
+            // 1700 + minX; money above moneyMax stops at maxX.
+            float x = ((float)(maxX - minX) * (money - moneyMin) / (moneyMax- moneyMin)) + minX;
 
-            Vector2 targetPos = new Vector2(x, y);
+            Vector2 targetPos = new Vector2(x > maxX ? maxX : x, y);
             Debug.Log("Player target " + playerId);
             Debug.Log(targetPos);
             targetPositions[playerId] = targetPos;
