@@ -85,8 +85,8 @@ public static class Program
             case "set" when target.GetComponent<TMP_InputField>() != null:
                 target.GetComponent<TMP_InputField>().text = words[2];
                 break;
-            case "set" when target.GetComponent<Slider>() != null:
-                target.GetComponent<Slider>().value = float.Parse(words[2], CultureInfo.InvariantCulture);
+            case "set" when target.GetComponent<Slider>() != null && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float value):
+                target.GetComponent<Slider>().value = value;
                 break;
             case "click" when target.GetComponent<Button>() != null:
                 target.GetComponent<Button>().onClick.Invoke();
