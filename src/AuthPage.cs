@@ -55,7 +55,7 @@ public class AuthPage : MonoBehaviour
         string url = baseUrl + "/auth/login";
         string json = JsonUtility.ToJson(new UserData { username = username, password = password });
 
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         byte[] bodyRaw = Encoding.UTF8.GetBytes(json);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -89,7 +89,7 @@ public class AuthPage : MonoBehaviour
         string url = baseUrl + "/auth/register";
         string json = JsonUtility.ToJson(new UserData { username = username, password = password });
 
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         byte[] bodyRaw = Encoding.UTF8.GetBytes(json);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();

@@ -176,6 +176,10 @@ public class GameEngine : MonoBehaviour
         {
             Debug.Log($"Quiz loaded: {currentQuiz["title"]}, вопросов: {((JArray)currentQuiz["questions"]).Count}");
 
+            if (websocket != null)
+            {
+                websocket.Close();
+            }
             websocket = new NativeWebSocket.WebSocket(backendWsUrl);
             websocket.OnOpen += () => 
             { 
@@ -509,9 +513,10 @@ public class GameEngine : MonoBehaviour
 
         foreach (var pair in Players)
         {
-            // Start position on a 0..9 scale from money. Example: 3000 money gives round(9*0.5) =
-            // 5 (4.5 rounds to the even 4 under Mathf.RoundToInt; 3000 gives exactly 4.5 → 4).
-            Players[pair.Key].BlitzPosition = Mathf.RoundToInt(9f * (pair.Value.Money / 6000f));
+            // Start position on a 0..9 scale from money out of totalMoney. Example: 3000 of 6000
+            // gives round(9*0.5) = 5 (4.5 rounds to the even 4 under Mathf.RoundToInt; 3000 gives
+            // exactly 4.5 → 4).
+            Players[pair.Key].BlitzPosition = Mathf.RoundToInt(9f * (pair.Value.Money / (float)totalMoney));
         }
         FindObjectOfType<PageManager>().SwitchDoorTransition(blitzPageIndex, 0);
     }
@@ -615,9 +620,8 @@ public class GameEngine : MonoBehaviour
         Debug.Log("Blitz round --------------");
         Debug.Log(blitzQuestion);
 
-        // Loops over the on-screen answer slots, so the question needs at least
-        // b_answerTexts.Length answers.
-        for (int i = 0; i < b_answerTexts.Length; i++)
+        // Loops over the on-screen answer slots that the question fills.
+        for (int i = 0; i < b_answerTexts.Length && i < answers.Count; i++)
         {
             bool isCorrect = answers[i]["is_correct"].Value<bool>();
             answerControllers[i].SetBackgroundSprites(isCorrect ? 2 : 1);

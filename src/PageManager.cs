@@ -65,8 +65,8 @@ public class PageManager : MonoBehaviour
 
         // В конце обеспечиваем корректное отображение
         oldGroup.alpha = 0f;
-        // If newPage equals the current page, this hides the page that was just faded in.
-        oldGroup.gameObject.SetActive(false);
+        // If newPage equals the current page, the page stays shown.
+        oldGroup.gameObject.SetActive(oldGroup == newGroup);
 
         newGroup.alpha = 1f;
 

@@ -20,6 +20,9 @@ public class PartsTests : GameTest
         Assert.Equal(0.5f, pages.pages[3].GetComponent<CanvasGroup>().alpha, 1);
         Run(2.1f);
         Assert.Equal((false, 1f, 6), (pages.pages[3].activeSelf, pages.pages[6].GetComponent<CanvasGroup>().alpha, pages.currentPageIndex));
+        pages.SwitchPageFade(6);
+        Run(4.1f);
+        Assert.True(pages.pages[6].activeSelf);
         pages.SwitchDoorTransition(4, 1f);
         Run(2.5f);
         Assert.True(Shown("final"));
