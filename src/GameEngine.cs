@@ -523,7 +523,7 @@ public class GameEngine : MonoBehaviour
     public void ShowBlitzQuestion()
     {
         Debug.Log("Next blitz question!");
-        bool someoneWasExisting = false;
+        bool someoneAlive = false;
         // Сначала проверка, есть ли кто-то живой/не добравшийся до конца по матрёшке
         foreach (var pair in Players)
         {
@@ -534,10 +534,10 @@ public class GameEngine : MonoBehaviour
                 ShowFinalResultsPage();
                 return;
             }
-            someoneWasExisting |= pair.Value.Alive;
+            someoneAlive |= pair.Value.Alive;
         }
 
-        if (!someoneWasExisting)
+        if (!someoneAlive)
         {
             Debug.Log("All players died!");
             ShowFinalResultsPage();
@@ -655,11 +655,11 @@ public class GameEngine : MonoBehaviour
 
         Debug.Log("THE END!");
         isBlitz = false;
-        int f = 0;
+        int diplomatNumber = 0;
         // --- Сортируем игроков по деньгам (убывание) ---
         foreach (var pair in Players.OrderByDescending(p => p.Value.Money))
         {
-            f += 1;
+            diplomatNumber += 1;
             Debug.Log("New balance");
             JObject message = new JObject
             {
@@ -667,7 +667,7 @@ public class GameEngine : MonoBehaviour
                 ["player"] = pair.Value.Name,
                 ["answersCount"] = pair.Value.answerCount,
                 ["answerCountMax"] = PlayerData.answerCountMax,
-                ["diplomatNumber"] = f
+                ["diplomatNumber"] = diplomatNumber
             };
             websocket.SendText(message.ToString());
         }

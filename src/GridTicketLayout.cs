@@ -27,10 +27,10 @@ public class GridTicketLayout : MonoBehaviour
         var top = GameEngine.Instance.Players
             .OrderByDescending(p => p.Value.Money)
             .Take(6);
-        int j = 0;
+        int diplomatNumber = 0;
         foreach (var entry in top)
         {
-            j += 1;
+            diplomatNumber += 1;
             var pdata = entry.Value;
             Debug.Log("Player card data:");
             Debug.Log(pdata);
@@ -38,7 +38,7 @@ public class GridTicketLayout : MonoBehaviour
             Debug.Log(pdata.Money);
             GameObject card = Instantiate(playerCardPrefab, cardContainer);
             var ticket = card.GetComponent<TicketView>();
-            ticket.Setup(pdata.Name, pdata.Money, System.DateTime.Now.ToString("dd.MM.yyyy"), pdata.SpriteIndex, j);
+            ticket.Setup(pdata.Name, pdata.Money, System.DateTime.Now.ToString("dd.MM.yyyy"), pdata.SpriteIndex, diplomatNumber);
         }
     }
 

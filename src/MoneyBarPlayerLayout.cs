@@ -35,7 +35,7 @@ public class MoneyBarPlayerLayout : MonoBehaviour
 
     void Update()
     {
-        List<string> notMoved = new();
+        List<string> reached = new();
         foreach (var entry in spawnedPlayers)
         {
             var playerId = entry.Key;
@@ -53,7 +53,7 @@ public class MoneyBarPlayerLayout : MonoBehaviour
                 }
                 else
                 {
-                    notMoved.Add(playerId);
+                    reached.Add(playerId);
                     rt.anchoredPosition = targetPos;
                 }
             }
@@ -61,7 +61,7 @@ public class MoneyBarPlayerLayout : MonoBehaviour
 
         // Arrived players are removed after the loop because a dictionary cannot change while it
         // is being enumerated.
-        foreach (var playerId in notMoved)
+        foreach (var playerId in reached)
         {
             targetPositions.Remove(playerId);
         }
