@@ -13,7 +13,6 @@ public class AnswerBackgroundController : MonoBehaviour
             return;
         }
         Debug.Log($"Setting sprite {spriteIndex}");
-        var newSprite = backgroundSprites[spriteIndex];
-        this.gameObject.GetComponent<SpriteRenderer>().sprite = newSprite;
+        this.gameObject.GetComponent<SpriteRenderer>().sprite = backgroundSprites[spriteIndex];
     }
 }

@@ -456,13 +456,12 @@ public class GameEngine : MonoBehaviour
     }
     void UpdateAnswersSlider()
     {
-        float value = Players.Count > 0 ? (float)answeredUserCount / Players.Count : 0f;
-        answersSlider.value = value;
+        answersSlider.value = Players.Count > 0 ? (float)answeredUserCount / Players.Count : 0f;
         answersCountText.text = $"{answeredUserCount}";
     }
     void CheckAnswersAndScore()
     {
-        JArray answers = (JArray)((JObject)((JArray)currentQuiz["questions"])[currentQuestionIndex])["extra_data"]["answers"];
+        JArray answers = (JArray)((JArray)currentQuiz["questions"])[currentQuestionIndex]["extra_data"]["answers"];
 
         for (int i = 0; i < answers.Count; i++)
         {

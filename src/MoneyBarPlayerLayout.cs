@@ -107,7 +107,7 @@ public class MoneyBarPlayerLayout : MonoBehaviour
 
             // Linear map of money from moneyMin to moneyMax onto the bar, e.g. 2750 of 0..5500 gives
             // 1700 + minX; money above moneyMax stops at maxX.
-            float x = ((float)(maxX - minX) * (money - moneyMin) / (moneyMax- moneyMin)) + minX;
+            float x = ((maxX - minX) * (money - moneyMin) / (moneyMax- moneyMin)) + minX;
 
             Vector2 targetPos = new Vector2(x > maxX ? maxX : x, y);
             Debug.Log("Player target " + playerId);
