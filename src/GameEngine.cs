@@ -513,8 +513,7 @@ public class GameEngine : MonoBehaviour
         foreach (var pair in Players)
         {
             // Start position on a 0..9 scale from money out of totalMoney. Example: 3000 of 6000
-            // gives round(9*0.5) = 5 (4.5 rounds to the even 4 under Mathf.RoundToInt; 3000 gives
-            // exactly 4.5 → 4).
+            // gives round(9*0.5) = 4 (Mathf.RoundToInt rounds 4.5 to the even 4).
             Players[pair.Key].BlitzPosition = Mathf.RoundToInt(9f * (pair.Value.Money / (float)totalMoney));
         }
         FindObjectOfType<PageManager>().SwitchDoorTransition(blitzPageIndex, 0);
